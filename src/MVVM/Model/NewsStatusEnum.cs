@@ -1,0 +1,7 @@
+namespace PelraLix.MVVM.Model
+{
+    public enum NewsStatusEnum
+    {
+        Active, Inactive
+    }
+}
