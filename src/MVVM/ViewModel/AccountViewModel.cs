@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using PelraLix.Core;
-using PelraLix.Core.Helpers.Ovpn;
 using PelraLix.Core.Services;
 using PelraLix.Core.Services.Dialog;
 using PelraLix.MVVM.Model;

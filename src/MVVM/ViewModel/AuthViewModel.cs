@@ -57,7 +57,7 @@ namespace PelraLix.MVVM.ViewModel
             set { _buttonLeftArrow = value; OnPropertyChanged("ButtonLeftArrow"); }
         }
 
-        private string _buttonRightArrow;
+        private string _buttonRightArrow = "0_RIGHT";
         public string ButtonRightArrow
         {
             get { return _buttonRightArrow; }

@@ -1,0 +1,7 @@
+namespace PelraLix.MVVM.Model
+{
+    public class LoginModel
+    {
+        public string Token { get; set; }
+    }
+}
