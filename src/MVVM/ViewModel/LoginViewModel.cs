@@ -17,7 +17,7 @@ namespace PelraLix.MVVM.ViewModel
             this.authViewModel = authViewModel;
         }
 
-        private string _email = Settings.Default.Email;
+        private string _email;
         public string Email
         {
             get => _email;
