@@ -1,3 +1,4 @@
+using System;
 using System.Net.NetworkInformation;
 
 namespace PelraLix.Core.OysterConnection
@@ -13,7 +14,7 @@ namespace PelraLix.Core.OysterConnection
 			{
 				return NetworkInterface.GetIsNetworkAvailable();
 			}
-			catch (NetworkInformationException)
+			catch (Exception)
 			{
 				return false;
 			}
@@ -25,7 +26,7 @@ namespace PelraLix.Core.OysterConnection
 			{
 				return NetworkInterface.GetAllNetworkInterfaces();
 			}
-			catch (NetworkInformationException)
+			catch (Exception)
 			{
 				return new NetworkInterface[0];
 			}
