@@ -9,6 +9,7 @@ namespace NetFwTypeLib
     [Guid("98325047-C671-4174-8D81-DEFCD3F03186")]
     [ComImport]
     [TypeIdentifier]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface INetFwPolicy2
     {
         [DispId(7)]
@@ -18,6 +19,7 @@ namespace NetFwTypeLib
     [Guid("AF230D27-BABA-4E42-ACED-F524F22CFCE2")]
     [ComImport]
     [TypeIdentifier]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface INetFwRule
     {
         [DispId(1)]
@@ -66,6 +68,7 @@ namespace NetFwTypeLib
     [Guid("9C4C6277-5027-441E-AFAE-CA1F542DA009")]
     [ComImport]
     [TypeIdentifier]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface INetFwRules : System.Collections.IEnumerable
     {
         [DispId(2)]

@@ -1,6 +1,6 @@
-// Stand-in for the PelraLix backend API, which can't be reached from here: the contract of
-// shared/API.md served over HttpListener on loopback, from data.json beside it. It keeps the
-// tokens it issued, each user's favourites and the subscriptions that tests set in memory.
+// Stand-in for the PelraLix backend API, which can't be reached from here: the API that
+// src/Core/HttpRequest.cs calls, served over HttpListener on loopback, from data.json beside it.
+// It keeps the tokens it issued, each user's favourites and the subscriptions that tests set in memory.
 using System.Net;
 using System.Text;
 using Newtonsoft.Json;

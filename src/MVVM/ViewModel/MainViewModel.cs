@@ -80,7 +80,7 @@ namespace PelraLix.MVVM.ViewModel
 
         private void ConnectionTimer_Tick(object sender, EventArgs e)
         {
-            if (ConnectViewModel == null || !(ConnectViewModel.IsConnecting || ConnectViewModel.IsConnected))
+            if (ConnectViewModel == null)
             {
                 return;
             }
