@@ -5,12 +5,25 @@ using PelraLix.MVVM.Model;
 using PelraLix.MVVM.ViewModel;
 using PelraLix.Properties;
 using System.Collections.Specialized;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace PelraLix.Tests
 {
     public class ConnectionTests
     {
-        private static readonly string Folder = Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "OpenVPN")).FullName;
+        private static readonly string Folder = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "OpenVPN")).FullName;
+
+        // the program may be started from another folder (a shortcut, autostart): its OpenVPN folder stays beside it
+        public ConnectionTests() => Directory.SetCurrentDirectory(Path.GetTempPath());
+
+        // ConnectViewModel's constructor loads the servers into WPF views, which don't run here: take it without
+        private static ConnectViewModel ConnectScreen()
+        {
+            var connect = (ConnectViewModel)RuntimeHelpers.GetUninitializedObject(typeof(ConnectViewModel));
+            typeof(ConnectViewModel).GetField("<Global>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(connect, GlobalViewModel.Instance);
+            return connect;
+        }
 
         private static ServerItemModel Server => new ServerItemModel
         {
@@ -48,17 +61,23 @@ namespace PelraLix.Tests
             Settings.Default.Password = "secret";
             GlobalViewModel.Instance.SelectedServer = Server;
             var clientConfig = Path.Combine(Folder, "client.ovpn");
+            var credentials = Path.Combine(Folder, "auth.conf");
             File.Delete(clientConfig);
+            File.Delete(credentials);
+            var connection = new OysterConnectionManager(null).Connection;
 
-            Assert.True(new OysterConnectionManager(null).Connection.Connect());
+            Assert.True(connection.Connect());
 
-            Assert.Equal(new[] { "user@pelralix.test", "secret" }, File.ReadAllLines(Path.Combine(Folder, "auth.conf")));
+            Assert.Equal(new[] { "user@pelralix.test", "secret" }, File.ReadAllLines(credentials));
             await TestApi.Until(() => File.Exists(clientConfig) && File.ReadAllText(clientConfig).Contains("ping-timer-rem"));
             var lines = File.ReadAllLines(clientConfig);
             Assert.Contains("remote 127.0.0.7 4443", lines);
             Assert.Contains("proto tcp", lines);
             Assert.Equal(routed, lines.Contains("route 192.0.2.10 255.255.255.255"));
             Assert.Equal(routed, lines.Contains("route-nopull"));
+
+            Assert.True(connection.Disconnect());
+            Assert.False(File.Exists(credentials));
         }
 
         [Fact]
@@ -68,8 +87,10 @@ namespace PelraLix.Tests
             GlobalViewModel.Instance.SelectedServer = Server;
             var config = Path.Combine(Folder, "wg0.conf");
             File.Delete(config);
+            var connect = ConnectScreen();
+            connect.IsConnecting = true;
 
-            Assert.True(new OysterConnectionManager(null).Connection.Connect());
+            Assert.True(new OysterConnectionManager(connect).Connection.Connect());
 
             await TestApi.Until(() => File.Exists(config) && File.ReadAllText(config).Contains("PersistentKeepalive"));
             var lines = File.ReadAllLines(config);
@@ -78,6 +99,27 @@ namespace PelraLix.Tests
             Assert.Contains("PublicKey = public", lines);
             Assert.Contains("PresharedKey = preshared", lines);
             Assert.Contains("Endpoint = de1.pelralix.test:51820", lines);
+
+            // wireguard.exe can't be started here: the attempt is reported as failed
+            await TestApi.Until(() => !connect.IsConnecting);
+            Assert.Equal(ConnectionStatusEnum.Connect, connect.ConnectionStatus);
+            Assert.Equal("Not Connected", connect.LabelConnectionStatus);
+        }
+
+        [Fact]
+        public void ConnectClickedWhileConnectingCancelsTheAttempt()
+        {
+            Settings.Default.Protocol = ProtocolEnum.TCP;
+            Settings.Default.KillSwitch = false;
+            var connect = ConnectScreen();
+            connect.IsConnected = false;
+            connect.IsConnecting = true;
+
+            connect.ConnectCommand.Execute(null);
+
+            Assert.False(connect.IsConnecting);
+            Assert.Equal(ConnectionStatusEnum.Connect, connect.ConnectionStatus);
+            Assert.Equal("Not Connected", connect.LabelConnectionStatus);
         }
 
         [Fact]

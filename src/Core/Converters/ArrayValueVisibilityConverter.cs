@@ -15,9 +15,9 @@ namespace PelraLix.Core.Converters
                 return Visibility.Collapsed;
             }
 
-            var itemArray = value as List<string?>;
+            var itemArray = (value as IEnumerable<string?>)?.ToList();
 
-            if (itemArray.Count > 0)
+            if (itemArray?.Count > 0)
             {
                 var isVisibility = itemArray?.Any(t => t == (string)parameter);
                 return isVisibility == true ? Visibility.Visible : Visibility.Collapsed;

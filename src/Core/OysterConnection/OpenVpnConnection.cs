@@ -30,7 +30,7 @@ namespace PelraLix.Core.OysterConnection
 		{
 			string dir = Environment.CurrentDirectory;
 
-			string folderPath = Directory.GetCurrentDirectory() + "/OpenVPN";
+			string folderPath = Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory) + "/OpenVPN";
 			string file = folderPath + "/auth.conf";
 
 			if (!Directory.Exists(folderPath))
@@ -207,6 +207,8 @@ namespace PelraLix.Core.OysterConnection
 
 			try
 			{
+				File.Delete(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory) + "/OpenVPN/auth.conf");
+
 				if (p != null)
 				{
 					p.Kill();

@@ -37,7 +37,7 @@ namespace PelraLix.Core.OysterConnection
             rasPhoneBook.Open(RasPhoneBook.GetPhoneBookPath(RasPhoneBookType.User));
         }
 
-        private void RemoveRasEntries()
+        private void RemoveRasEntries(bool retried = false)
         {
             var existingRasEntry = rasPhoneBook.Entries.FirstOrDefault(item => item.Name.Contains(GlobalViewModel.ApplicationName));
             if (existingRasEntry == null)
@@ -51,10 +51,10 @@ namespace PelraLix.Core.OysterConnection
             }
             catch (Exception)
             {
-                if (HasStaleVpnInterface())
+                if (!retried && HasStaleVpnInterface())
                 {
                     Disconnect();
-                    RemoveRasEntries();
+                    RemoveRasEntries(true);
                 }
             }
         }

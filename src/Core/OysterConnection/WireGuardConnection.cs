@@ -31,7 +31,7 @@ namespace PelraLix.Core.OysterConnection
         public override bool Connect()
         {
             string executablePath = System.Environment.CurrentDirectory;
-            string executableDir = System.IO.Directory.GetCurrentDirectory();
+            string executableDir = Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory);
 
             string folderPath = executableDir + "/OpenVPN";
             string authPath = folderPath + "/wg0.conf";
@@ -70,6 +70,7 @@ namespace PelraLix.Core.OysterConnection
                 }
                 catch (Exception ex)
                 {
+                    connectViewModel.ReportRasConnectionFailed(ex.Message);
                 }
             });
 
@@ -79,7 +80,7 @@ namespace PelraLix.Core.OysterConnection
         public override bool Disconnect()
         {
             string executablePath = System.Environment.CurrentDirectory;
-            string executableDir = System.IO.Directory.GetCurrentDirectory();
+            string executableDir = Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory);
 
             string folderPath = executableDir + "/OpenVPN";
 

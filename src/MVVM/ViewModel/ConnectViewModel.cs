@@ -436,7 +436,7 @@ namespace PelraLix.MVVM.ViewModel
                 IsConnected = false;
                 Global.IsConnected = false;
             }
-            else if(IsConnected && ConnectionStatus == ConnectionStatusEnum.Connecting)
+            else if(!IsConnected && ConnectionStatus == ConnectionStatusEnum.Connecting)
             {
                 ConnectionStatus = ConnectionStatusEnum.Disconnecting;
 
@@ -465,8 +465,6 @@ namespace PelraLix.MVVM.ViewModel
             if (GlobalViewModel.IsKillSwitchEnabled && !Global.Firewall.IsFirewallEnabled)
             {
                 Global.Firewall.Enable();
-                ConnectionStatus = ConnectionStatusEnum.Connecting;
-                return;
             }
 
             connectionManager.Connection?.Disconnect();
