@@ -28,8 +28,6 @@ namespace PelraLix.Core.OysterConnection
 
 		public override bool Connect()
 		{
-			string dir = Environment.CurrentDirectory;
-
 			string folderPath = Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory) + "/OpenVPN";
 			string file = folderPath + "/auth.conf";
 

@@ -30,7 +30,6 @@ namespace PelraLix.Core.OysterConnection
 
         public override bool Connect()
         {
-            string executablePath = System.Environment.CurrentDirectory;
             string executableDir = Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory);
 
             string folderPath = executableDir + "/OpenVPN";
@@ -79,7 +78,6 @@ namespace PelraLix.Core.OysterConnection
 
         public override bool Disconnect()
         {
-            string executablePath = System.Environment.CurrentDirectory;
             string executableDir = Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory);
 
             string folderPath = executableDir + "/OpenVPN";
@@ -104,7 +102,7 @@ namespace PelraLix.Core.OysterConnection
                     process.Start();
                     base.Disconnect();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
             });
