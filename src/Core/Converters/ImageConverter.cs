@@ -10,10 +10,9 @@ namespace PelraLix.Core.Converters
         public object Convert(object value, Type targetType, object parameter,
        System.Globalization.CultureInfo culture)
         {
-            var restult = value?.ToString();
-            if (restult != null)
+            var imageUrl = value?.ToString();
+            if (imageUrl != null)
             {
-                var imageUrl = value.ToString();
                 var bitmapImage = new BitmapImage();
                 bitmapImage.BeginInit();
                 bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
