@@ -315,7 +315,7 @@ namespace PelraLix.MVVM.ViewModel
                         try
                         {
                             // Verify it's actually valid JSON before parsing
-                            var dynObj = Newtonsoft.Json.JsonConvert.DeserializeObject<ApiResponse<string>>(ex.Message);
+                            _ = Newtonsoft.Json.JsonConvert.DeserializeObject<ApiResponse<string>>(ex.Message);
                             return;
                         }
                         catch (Newtonsoft.Json.JsonException)
@@ -495,10 +495,10 @@ namespace PelraLix.MVVM.ViewModel
                 {
                     if (Global.LocalNetworkIP != null)
                     {
-                        distance = SmartConnectDistance.distance(Convert.ToDouble(Global.LocalNetworkIP?.Lat),
-                                           Convert.ToDouble(Global.LocalNetworkIP?.Lon),
-                                           Convert.ToDouble(item.Latitude),
-                                           Convert.ToDouble(item.Longitude), 'M');
+                        distance = SmartConnectDistance.distance(Global.LocalNetworkIP.Lat,
+                                           Global.LocalNetworkIP.Lon,
+                                           item.Latitude,
+                                           item.Longitude, 'M');
                     }
 
                     distanceList.Add(distance);
