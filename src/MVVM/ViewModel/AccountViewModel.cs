@@ -27,7 +27,7 @@ namespace PelraLix.MVVM.ViewModel
 
         public string Email => Settings.Default.Email;
 
-        public string AppVersion => new Version(Application.ResourceAssembly.GetName().Version.ToString()).ToString();
+        public string AppVersion => Application.ResourceAssembly.GetName().Version.ToString();
 
         public string ExpiresAt
         {
