@@ -39,7 +39,7 @@ namespace PelraLix.Core.OysterConnection
 				.Where(i => i.OperationalStatus == OperationalStatus.Up && i.Speed > 0)
 				.Where(i => i.NetworkInterfaceType != NetworkInterfaceType.Tunnel &&
 							i.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-				.Where(i => i.Description.Contains("PelraLix"))
+				.Where(i => i.Description.Contains(GlobalViewModel.ApplicationName))
 				.Select(i => i.GetIPv4Statistics())
 				.Any(s => s.BytesReceived > 0 && s.BytesSent > 0);
 
